@@ -10,6 +10,7 @@ namespace EI
     /// </summary>
     public enum LayerType
     {
+        LAYER_DEFAULT = 0,
         /// <summary>
         /// Later layers override earlier ones; only User may not add or remove components.
         /// </summary>

@@ -1,4 +1,4 @@
-namespace BRIVIVEX.Bea.Tuxedo.ATMI
+namespace EI.Bea.Tuxedo.ATMI
 {
     using System;
     using System.Runtime.InteropServices;
