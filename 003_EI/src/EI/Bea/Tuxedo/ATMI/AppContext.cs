@@ -164,7 +164,7 @@ namespace EI.Bea.Tuxedo.ATMI
 
 					// A reply of another type or subtype needs a new wrapper of the matching
 					// class.
-					if (!tb.Type.Equals(type) || !tb.Subtype.Equals(subtype))
+					if (!tb.Type.Equals(type) || (tb.Subtype ?? string.Empty) != subtype)
 					{
 						tb.SetDisposed();
 						tb = TypedBuffer.FromRawBuffer(buff, TypedBuffer.BufferPolicy.AttachAlterable);
