@@ -41,7 +41,7 @@ namespace Tests.Shared
                     context.Response.ContentLength64 = body.Length;
                     if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(body, 0, body.Length);
                 }
-                else context.Response.StatusCode = 404;
+                else if (!Directory.Exists(path)) context.Response.StatusCode = 404;
                 context.Response.Close();
             }
         }

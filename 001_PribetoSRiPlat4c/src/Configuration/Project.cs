@@ -205,18 +205,13 @@ namespace Pribeto.SR.iPlat4c.Configuration
                     effectiveUpdateUrlText = sr.ReadLine();
                 }
 
-                new Thread(() =>
-                {
-                    wait = new Wait();
-                    wait.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-                    System.Windows.Forms.Application.Run(wait);
-                }).Start();
+                ShowWait();
+                bool valid = TestServerIsValid(effectiveUpdateUrlText);
+                wait.Invoke((EventHandler)(delegate { wait.Close(); }));
 
                 //效更新文件内地址无效，重新搜索有效地址
-                if (!TestServerIsValid(effectiveUpdateUrlText))
+                if (!valid)
                     CreatEffectiveFileAndGetUrl(effectiveUpdateUrl);
-
-                wait.Invoke((EventHandler)(delegate { wait.Close(); }));
 
                 UpdateUrl = effectiveUpdateUrlText;
             }
@@ -229,6 +224,23 @@ namespace Pribeto.SR.iPlat4c.Configuration
 
 
         /// <summary>
+        /// 在另一线程显示等待界面，窗口句柄建立后返回，之后才能Invoke关闭它
+        /// </summary>
+        private static void ShowWait()
+        {
+            wait = null;
+            new Thread(() =>
+            {
+                Wait shown = new Wait();
+                shown.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+                shown.HandleCreated += delegate { wait = shown; };
+                System.Windows.Forms.Application.Run(shown);
+            }).Start();
+            while (wait == null)
+                Thread.Sleep(10);
+        }
+
+        /// <summary>
         /// 创建有效更新地址，保存可访问的更新地址
         /// </summary>
         /// <remarks>
@@ -237,12 +249,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
         /// <param name="effectiveUpdateUrl">有效更新地址文件的路径</param>   
         private void CreatEffectiveFileAndGetUrl(FileInfo effectiveUpdateUrl)
         {
-            new Thread(() =>
-            {
-                wait = new Wait();
-                wait.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-                System.Windows.Forms.Application.Run(wait);
-            }).Start();
+            ShowWait();
 
             foreach (string url in updateUrlList)
             {

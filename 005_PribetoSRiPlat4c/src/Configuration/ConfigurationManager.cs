@@ -193,16 +193,12 @@ namespace Pribeto.SR.iPlat4c.Configuration
 
                 // The wait window runs its own message loop on a separate thread so it keeps
                 // painting while the probes block this one.
-                new Thread(() =>
-                {
-                    wait = new Wait();
-                    wait.StartPosition = FormStartPosition.CenterScreen;
-                    Application.Run(wait);
-                }).Start();
-                if (!TestServerIsValid(effectiveUpdateUrlText))
-                    CreatEffectiveFileAndGetUrl(effectiveUpdateUrlFile);
+                ShowWait();
+                bool valid = TestServerIsValid(effectiveUpdateUrlText);
                 // Close must run on the thread that owns the form, hence Invoke.
                 wait.Invoke(new EventHandler((w, x) => { wait.Close(); }));
+                if (!valid)
+                    CreatEffectiveFileAndGetUrl(effectiveUpdateUrlFile);
 
                 UpdateUrl = effectiveUpdateUrlText;
             }
@@ -213,14 +209,27 @@ namespace Pribeto.SR.iPlat4c.Configuration
             }
         }
 
-        private void CreatEffectiveFileAndGetUrl(FileInfo effectiveUpdateUrl)
+        /// <summary>
+        /// The wait window runs its own message loop on a separate thread so it keeps painting
+        /// while the probes block this one; this returns once its handle exists, so Invoke works.
+        /// </summary>
+        private static void ShowWait()
         {
+            wait = null;
             new Thread(() =>
             {
-                wait = new Wait();
-                wait.StartPosition = FormStartPosition.CenterScreen;
-                Application.Run(wait);
+                Wait shown = new Wait();
+                shown.StartPosition = FormStartPosition.CenterScreen;
+                shown.HandleCreated += delegate { wait = shown; };
+                Application.Run(shown);
             }).Start();
+            while (wait == null)
+                Thread.Sleep(10);
+        }
+
+        private void CreatEffectiveFileAndGetUrl(FileInfo effectiveUpdateUrl)
+        {
+            ShowWait();
             // The first reachable server in list order is written to the file. If none answers,
             // nothing is written and effectiveUpdateUrlText keeps its previous value.
             foreach (string url in updateUrlList)
