@@ -1,0 +1,176 @@
+// Stand-in for the DevExpress WinForms controls (not served by any registry here): plain WinForms
+// controls with only the types and members the IDK (part 006) calls.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.Windows.Forms;
+using DevExpress.Utils;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.Utils
+{
+    public enum HorzAlignment { Default, Near, Center, Far }
+
+    public class TextOptions
+    {
+        private readonly Label owner;
+        internal TextOptions(Label owner) { this.owner = owner; }
+
+        public HorzAlignment HAlignment
+        {
+            set { owner.TextAlign = value == HorzAlignment.Far ? ContentAlignment.TopRight : value == HorzAlignment.Center ? ContentAlignment.TopCenter : ContentAlignment.TopLeft; }
+        }
+    }
+
+    public class AppearanceObject
+    {
+        private readonly Label owner;
+        internal AppearanceObject(Label owner) { this.owner = owner; TextOptions = new TextOptions(owner); }
+
+        public Font Font { get { return owner.Font; } set { owner.Font = value; } }
+        public TextOptions TextOptions { get; private set; }
+    }
+
+    /// <summary>A small window with a caption and a title, shown while work goes on.</summary>
+    public class WaitDialogForm : Form
+    {
+        public WaitDialogForm(string caption, string title)
+        {
+            Text = title;
+            ControlBox = false;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterScreen;
+            ClientSize = new Size(260, 50);
+            Controls.Add(new Label { Text = caption, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter });
+        }
+    }
+}
+
+namespace DevExpress.XtraEditors.Controls
+{
+    public enum ButtonPredefines { Combo }
+
+    public enum TextEditStyles { Standard, DisableTextEditor }
+
+    public class EditorButton
+    {
+        public EditorButton(ButtonPredefines kind) { }
+    }
+}
+
+namespace DevExpress.XtraEditors.Repository
+{
+    public class RepositoryItemComboBox : ISupportInitialize
+    {
+        private readonly ComboBox owner;
+        internal RepositoryItemComboBox(ComboBox owner) { this.owner = owner; Buttons = new List<EditorButton>(); }
+
+        public ComboBox.ObjectCollection Items { get { return owner.Items; } }
+        public List<EditorButton> Buttons { get; private set; }
+
+        public TextEditStyles TextEditStyle
+        {
+            set { owner.DropDownStyle = value == TextEditStyles.DisableTextEditor ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown; }
+        }
+
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
+
+    public class RepositoryItemProgressBar : ISupportInitialize
+    {
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
+}
+
+namespace DevExpress.XtraEditors
+{
+    public enum LabelAutoSizeMode { Default, None, Horizontal, Vertical }
+
+    public class XtraForm : Form
+    {
+        public Image BackgroundImageStore { get { return BackgroundImage; } set { BackgroundImage = value; } }
+        public ImageLayout BackgroundImageLayoutStore { get { return BackgroundImageLayout; } set { BackgroundImageLayout = value; } }
+    }
+
+    public class SimpleButton : Button
+    {
+    }
+
+    public class LabelControl : Label
+    {
+        public LabelControl() { Appearance = new AppearanceObject(this); BackColor = Color.Transparent; }
+
+        public AppearanceObject Appearance { get; private set; }
+        public new LabelAutoSizeMode AutoSizeMode { get; set; }
+    }
+
+    public class ComboBoxEdit : ComboBox
+    {
+        public ComboBoxEdit() { Properties = new RepositoryItemComboBox(this); }
+
+        public RepositoryItemComboBox Properties { get; private set; }
+        public object EditValue { get { return SelectedItem ?? Text; } set { SelectedItem = value; } }
+        public event EventHandler EditValueChanged;
+
+        protected override void OnSelectedIndexChanged(EventArgs e)
+        {
+            base.OnSelectedIndexChanged(e);
+            if (EditValueChanged != null) EditValueChanged(this, e);
+        }
+    }
+
+    public class ProgressBarControl : ProgressBar
+    {
+        public ProgressBarControl() { Properties = new RepositoryItemProgressBar(); }
+
+        public RepositoryItemProgressBar Properties { get; private set; }
+        public int Position { get { return Value; } set { Value = value; } }
+        public object EditValue { get { return Value; } set { Value = Convert.ToInt32(value); } }
+    }
+
+    public static class XtraMessageBox
+    {
+        public static DialogResult Show(string text)
+        {
+            return MessageBox.Show(text);
+        }
+
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+        {
+            return MessageBox.Show(text, caption, buttons, icon);
+        }
+    }
+}
+
+namespace DevExpress.XtraTreeList
+{
+    using DevExpress.XtraTreeList.Nodes;
+
+    /// <summary>A tree of nodes whose cells come from data rows.</summary>
+    public class TreeList
+    {
+        public TreeListNode AppendNode(DataRow nodeData, TreeListNode parentNode)
+        {
+            return new TreeListNode(nodeData);
+        }
+    }
+}
+
+namespace DevExpress.XtraTreeList.Nodes
+{
+    public class TreeListNode
+    {
+        private readonly DataRow data;
+        internal TreeListNode(DataRow data) { this.data = data; }
+
+        public string GetDisplayText(string fieldName)
+        {
+            return data[fieldName].ToString();
+        }
+    }
+}
