@@ -9,6 +9,8 @@ DIR="${IDK_DB_DIR:-/tmp/idk-mariadb}"
 SOCK="$DIR/mariadb.sock"
 client() { mariadb --socket="$SOCK" -uroot "$@"; }
 if ! mariadb-admin --socket="$SOCK" -uroot ping > /dev/null 2>&1; then
+  # A server that the package's install may have started would hold the port.
+  service mariadb stop > /dev/null 2>&1 || true
   rm -rf "$DIR"
   mkdir -p "$DIR"
   mariadb-install-db --user=root --datadir="$DIR/data" --auth-root-authentication-method=socket > "$DIR/install.log" 2>&1
