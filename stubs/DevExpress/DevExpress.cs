@@ -101,12 +101,50 @@ namespace DevExpress.XtraEditors
     {
     }
 
+    /// <summary>
+    /// A Label that keeps its size (None) or its width, taking the height of its text (Vertical). Its text
+    /// is drawn whole even where a line is taller than the box, which a plain Label under Mono leaves out.
+    /// </summary>
     public class LabelControl : Label
     {
+        private LabelAutoSizeMode autoSizeMode;
+
         public LabelControl() { Appearance = new AppearanceObject(this); BackColor = Color.Transparent; }
 
         public AppearanceObject Appearance { get; private set; }
-        public new LabelAutoSizeMode AutoSizeMode { get; set; }
+
+        public LabelAutoSizeMode AutoSizeMode
+        {
+            get { return autoSizeMode; }
+            set { autoSizeMode = value; FitHeight(); }
+        }
+
+        private TextFormatFlags Flags
+        {
+            get
+            {
+                ContentAlignment align = TextAlign;
+                TextFormatFlags flags = TextFormatFlags.WordBreak | TextFormatFlags.NoClipping;
+                if (align == ContentAlignment.TopRight) flags |= TextFormatFlags.Right;
+                else if (align == ContentAlignment.TopCenter) flags |= TextFormatFlags.HorizontalCenter;
+                return flags;
+            }
+        }
+
+        private void FitHeight()
+        {
+            if (autoSizeMode == LabelAutoSizeMode.Vertical)
+                Height = TextRenderer.MeasureText(Text, Font, new Size(Width, int.MaxValue), Flags).Height;
+        }
+
+        protected override void OnTextChanged(EventArgs e) { base.OnTextChanged(e); FitHeight(); }
+        protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); FitHeight(); }
+        protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); FitHeight(); }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, ForeColor, Flags);
+        }
     }
 
     public class ComboBoxEdit : ComboBox
