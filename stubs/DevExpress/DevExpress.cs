@@ -189,12 +189,45 @@ namespace DevExpress.XtraTreeList
 {
     using DevExpress.XtraTreeList.Nodes;
 
-    /// <summary>A tree of nodes whose cells come from data rows.</summary>
-    public class TreeList
+    public class TreeListOptionsView
     {
-        public TreeListNode AppendNode(DataRow nodeData, TreeListNode parentNode)
+        private readonly ListView owner;
+        internal TreeListOptionsView(ListView owner) { this.owner = owner; }
+
+        public bool ShowCheckBoxes { get { return owner.CheckBoxes; } set { owner.CheckBoxes = value; } }
+    }
+
+    /// <summary>A flat list with a node for each row of its DataTable and a column for each of its columns.</summary>
+    public class TreeList : ListView
+    {
+        private object dataSource;
+
+        public TreeList() { View = View.Details; FullRowSelect = true; OptionsView = new TreeListOptionsView(this); }
+
+        public TreeListOptionsView OptionsView { get; private set; }
+
+        public object DataSource
         {
-            return new TreeListNode(nodeData);
+            get { return dataSource; }
+            set
+            {
+                dataSource = value;
+                DataTable table = (DataTable)value;
+                Columns.Clear();
+                Items.Clear();
+                foreach (DataColumn column in table.Columns)
+                    Columns.Add(column.ColumnName, 120);
+                foreach (DataRow row in table.Rows)
+                    Items.Add(new ListViewItem(Array.ConvertAll(row.ItemArray, cell => cell.ToString())) { Tag = new TreeListNode(row) });
+            }
+        }
+
+        public List<TreeListNode> GetAllCheckedNodes()
+        {
+            List<TreeListNode> nodes = new List<TreeListNode>();
+            foreach (ListViewItem item in CheckedItems)
+                nodes.Add((TreeListNode)item.Tag);
+            return nodes;
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using System.Windows.Forms;
-using DevExpress.XtraTreeList;
-using DevExpress.XtraTreeList.Nodes;
 using iPlat4C.EnvDTE.MetaData.DBComparator;
 using iPlat4C.EnvDTE.MetaData.Manager;
 using iPlat4C.EnvDTE.MetaData.ManagerForm;
@@ -37,37 +35,62 @@ namespace IDK.Tests
             return names.ToArray();
         }
 
+        private static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
         [Fact]
-        public void DialogAppliesEachCheckedTable()
+        public void ShellAppliesTheCheckedTables()
         {
             Design("TTA_META_COLUMN", "T_TEST_NEW", "ID", "NUMBER", 10, 0, "N", "NAME", "VARCHAR2", 30, 0, "Y");
+            Design("TTA_META_COLUMN", "T_TEST_BAD", "ID", "NOSUCHTYPE", 0, 0, "N");
             Design("TTA_META_COLUMN", "T_TEST_OLD", "ID", "NUMBER", 10, 0, "N", "NOTE", "VARCHAR2", 40, 0, "Y", "AT", "DATE", 0, 0, "Y");
-            env.Command("DROP TABLE IF EXISTS T_TEST_NEW").ExecuteNonQuery();
-            env.Command("DROP TABLE IF EXISTS T_TEST_OLD").ExecuteNonQuery();
+            Design("TTA_META_COLUMN", "T_TEST_UNCHECKED", "ID", "NUMBER", 10, 0, "N");
+            foreach (string table in new[] { "T_TEST_NEW", "T_TEST_OLD", "T_TEST_UNCHECKED" })
+                env.Command("DROP TABLE IF EXISTS " + table).ExecuteNonQuery();
             env.Command("CREATE TABLE T_TEST_OLD (ID NUMBER(10) NOT NULL, NOTE VARCHAR2(10))").ExecuteNonQuery();
+            Constants.ProjectEname = "TEST";
+            Constants.TTACatalog = "C1";
+            Constants.LayerType = LayerType.PRODUCTION;
 
-            var rows = new DataTable();
-            foreach (string column in new[] { "TABLE_ENAME", "TABLE_CNAME", "PROJECT_ENAME", "TTA_CATALOG", "SUB_SYSTEM_ENAME" })
-                rows.Columns.Add(column);
-            var tree = new TreeList();
-            var nodes = new List<TreeListNode>();
-            foreach (string name in new[] { "T_TEST_NEW", "T_TEST_MISSING", "T_TEST_OLD" })
-                nodes.Add(tree.AppendNode(rows.Rows.Add(name, name, "TEST", "C1", "S"), null));
-            var form = new FormApplyToDBProgress { Env = env, Layer = LayerType.PRODUCTION, DataBaseType = DatabaseKind.ORACLE, TNodes = nodes };
-            form.Show();
-            var cancel = (Control)typeof(FormApplyToDBProgress).GetField("btnCancel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-            for (DateTime until = DateTime.Now.AddSeconds(30); cancel.Enabled && DateTime.Now < until; )
-                Application.DoEvents();
-            string log = ((Control)typeof(FormApplyToDBProgress).GetField("textBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text;
-            form.Close();
-            form.Dispose();
+            var shell = new FormShell();
+            shell.Show();
+            var list = Field<ListView>(shell, "treeTables");
+            var listed = new List<string>();
+            foreach (ListViewItem item in list.Items)
+            {
+                listed.Add(item.Text);
+                item.Checked = item.Text != "T_TEST_UNCHECKED";
+            }
+            Assert.Equal(new[] { "T_TEST_BAD", "T_TEST_NEW", "T_TEST_OLD", "T_TEST_UNCHECKED" }, listed);
 
+            // The button opens the dialog modally; this timer reads its log once it is done and closes it.
+            string log = null;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                    if (open is FormApplyToDBProgress && !Field<Control>(open, "btnCancel").Enabled)
+                    {
+                        timer.Stop();
+                        log = Field<Control>(open, "textBox").Text;
+                        open.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            Field<Button>(shell, "btnApplyToDB").PerformClick();
+            shell.Close();
+
+            Assert.Contains("表[T_TEST_BAD]创建失败！", log);
             Assert.Contains("表[T_TEST_NEW]创建成功！", log);
-            Assert.Contains("表[T_TEST_MISSING]创建失败,元数据中不存在表T_TEST_MISSING", log);
             Assert.Contains("表[T_TEST_OLD]创建成功！", log);
+            Assert.DoesNotContain("T_TEST_UNCHECKED", log);
             Assert.EndsWith("完成!", log);
             Assert.Equal(new[] { "ID NUMBER(10) NOT NULL", "NAME VARCHAR2(30)" }, DbColumns("T_TEST_NEW"));
             Assert.Equal(new[] { "ID NUMBER(10) NOT NULL", "NOTE VARCHAR2(40)", "AT DATE" }, DbColumns("T_TEST_OLD"));
+            Assert.Empty(DbColumns("T_TEST_UNCHECKED"));
         }
 
         [Fact]
@@ -97,6 +120,7 @@ namespace IDK.Tests
             Design("TTA_META_COLUMN_RELED_TEMP", "T_TEST_TWIN", "CODE", "VARCHAR2", 8, 0, "N");
             Table twin = MetaDataTable.LoadTableFromMetadata(env, DatabaseKind.ORACLE, "T_TEST_TWIN", "孪生", "TEST", true, "C1");
             Assert.Equal("CODE VARCHAR2(8) NOT NULL", twin.Columns[0].Definition());
+            Assert.Equal("T_TEST_TWIN", MetaDataTable.LoadTableList(env, "TEST", true, "C1").Rows[0]["TABLE_ENAME"]);
             Assert.Throws<Exception>(() => MetaDataTable.LoadTableFromMetadata(env, DatabaseKind.ORACLE, "T_TEST_TWIN", "孪生", "TEST", false, "C1"));
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using iPlat4C.EnvDTE.MetaData.Schema;
 using iPlat4C.EnvDTE.MetaData.Util;
@@ -39,8 +40,7 @@ namespace iPlat4C.EnvDTE.MetaData.Manager
         public static Table LoadTableFromMetadata(Env env, DatabaseKind kind, string tableName, string tableCName, string project, bool isReleDTemp, string catalog)
         {
             Table table = new Table(tableName, tableCName);
-            string store = isReleDTemp ? "TTA_META_COLUMN_RELED_TEMP" : "TTA_META_COLUMN";
-            using (DbCommand command = env.Command("SELECT COLUMN_ENAME, COLUMN_CNAME, DATA_TYPE, DATA_LENGTH, DATA_SCALE, NULLABLE FROM " + store
+            using (DbCommand command = env.Command("SELECT COLUMN_ENAME, COLUMN_CNAME, DATA_TYPE, DATA_LENGTH, DATA_SCALE, NULLABLE FROM " + Store(isReleDTemp)
                 + " WHERE PROJECT_ENAME = @p0 AND TTA_CATALOG = @p1 AND TABLE_ENAME = @p2 ORDER BY COLUMN_ORDER", project, catalog, tableName))
             using (DbDataReader reader = command.ExecuteReader())
             {
@@ -60,6 +60,27 @@ namespace iPlat4C.EnvDTE.MetaData.Manager
             if (table.Columns.Count == 0)
                 throw new Exception(string.Format("元数据中不存在表{0}", tableName));
             return table;
+        }
+
+        /// <summary>
+        /// 元数据中工程、分类下设计的表，每表一行：TABLE_ENAME, TABLE_CNAME, PROJECT_ENAME, TTA_CATALOG, SUB_SYSTEM_ENAME。
+        /// 元数据不存放表的中文名与子系统，这两列为空。发布临时层读其孪生表。
+        /// </summary>
+        public static DataTable LoadTableList(Env env, string project, bool isReleDTemp, string catalog)
+        {
+            DataTable tables = new DataTable();
+            using (DbCommand command = env.Command("SELECT DISTINCT TABLE_ENAME, PROJECT_ENAME, TTA_CATALOG FROM " + Store(isReleDTemp)
+                + " WHERE PROJECT_ENAME = @p0 AND TTA_CATALOG = @p1 ORDER BY TABLE_ENAME", project, catalog))
+            using (DbDataReader reader = command.ExecuteReader())
+                tables.Load(reader);
+            tables.Columns.Add("TABLE_CNAME").SetOrdinal(1);
+            tables.Columns.Add("SUB_SYSTEM_ENAME");
+            return tables;
+        }
+
+        private static string Store(bool isReleDTemp)
+        {
+            return isReleDTemp ? "TTA_META_COLUMN_RELED_TEMP" : "TTA_META_COLUMN";
         }
 
         /// <summary>
