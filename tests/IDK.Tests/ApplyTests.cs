@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Reflection;
 using System.Windows.Forms;
 using iPlat4C.EnvDTE.MetaData.DBComparator;
 using iPlat4C.EnvDTE.MetaData.Manager;
@@ -35,11 +34,6 @@ namespace IDK.Tests
             return names.ToArray();
         }
 
-        private static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
         [Fact]
         public void ShellAppliesTheCheckedTables()
         {
@@ -56,7 +50,7 @@ namespace IDK.Tests
 
             var shell = new FormShell();
             shell.Show();
-            var list = Field<ListView>(shell, "treeTables");
+            var list = LoginTests.Field<ListView>(shell, "treeTables");
             var listed = new List<string>();
             foreach (ListViewItem item in list.Items)
             {
@@ -71,16 +65,16 @@ namespace IDK.Tests
             timer.Tick += delegate
             {
                 foreach (Form open in Application.OpenForms)
-                    if (open is FormApplyToDBProgress && !Field<Control>(open, "btnCancel").Enabled)
+                    if (open is FormApplyToDBProgress && !LoginTests.Field<Control>(open, "btnCancel").Enabled)
                     {
                         timer.Stop();
-                        log = Field<Control>(open, "textBox").Text;
+                        log = LoginTests.Field<Control>(open, "textBox").Text;
                         open.Close();
                         return;
                     }
             };
             timer.Start();
-            Field<Button>(shell, "btnApplyToDB").PerformClick();
+            LoginTests.Field<Button>(shell, "btnApplyToDB").PerformClick();
             shell.Close();
 
             Assert.Contains("表[T_TEST_BAD]创建失败！", log);

@@ -27,7 +27,7 @@ namespace IDK.Tests
             Directory.SetCurrentDirectory(Folder);
         }
 
-        private static T Field<T>(object form, string name)
+        internal static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
