@@ -81,6 +81,7 @@ namespace Pribeto.SR.iPlat4c.Shell.Core
         public void Create() //产生FileVersion.xml文件
         {
             DirectoryInfo directoryInfo = new DirectoryInfo(BaseDirectory);
+            table = CreateTable();
             GetFileVersion(directoryInfo);
             DataSet thisDataSet = new DataSet();
             thisDataSet.Tables.Add(table);

@@ -49,8 +49,9 @@ namespace Libraries.Tests
             File.WriteAllText(Path.Combine(dir, "sub", "FileVersion.xml"), "c");
             File.SetLastWriteTime(Path.Combine(dir, "a.dll"), new DateTime(2020, 5, 6, 7, 8, 9));
 
-            new FileVersion(dir).Create();
-            new FileVersion(dir).Create();
+            var version = new FileVersion(dir);
+            version.Create();
+            version.Create();
 
             var manifest = new DataSet();
             manifest.ReadXml(Path.Combine(dir, "FileVersion.xml"));
