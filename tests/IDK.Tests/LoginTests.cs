@@ -117,6 +117,52 @@ namespace IDK.Tests
             form.Dispose();
         }
 
+        // Runs the action while a timer closes, unchosen, each catalog picker and message box it opens; counts the boxes.
+        private static int CloseDialogs(Action action)
+        {
+            int boxes = 0;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                    if (open is FormCatalog || open.GetType().Name == "MessageBoxForm")
+                    {
+                        if (!(open is FormCatalog)) boxes++;
+                        open.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return boxes;
+        }
+
+        [Fact]
+        public void ClosingTheCatalogPickerUnchosenEndsTheLoginQuietly()
+        {
+            FormLogin form = OpenLogin("PART2");
+            Field<TextBox>(form, "txtBoxUser").Text = "admin";
+            Field<TextBox>(form, "txtBoxPwd").Text = "admin123";
+            bool loggedIn = true;
+            Assert.Equal(0, CloseDialogs(() => loggedIn = (bool)Call(form, "Login")));
+            Assert.False(loggedIn);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void ConfigWithoutProjectsSaysSoAndStillLoads()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "idk-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "iPlat4C.xml"), "<ProjectConfigFile><Configurations Default=\"MES\" /></ProjectConfigFile>");
+            Directory.SetCurrentDirectory(dir);
+            var form = new FormLogin();
+            Assert.Equal(1, CloseDialogs(form.Show));
+            Assert.Equal(0, Field<ComboBoxEdit>(form, "comboLayer").SelectedIndex);
+            form.Dispose();
+        }
+
         private class ArrayListOf
         {
             public readonly object[] Items;

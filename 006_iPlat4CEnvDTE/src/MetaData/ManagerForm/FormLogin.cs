@@ -31,7 +31,7 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
                 ds.ReadXml(".\\iPlat4C.xml");
                 // ReadXml maps nested elements to linked tables. "Configuration" rows hold project
                 // names, and "Configurations" row 0 holds the Default entry.
-                List<string> names = ds.Tables["Configuration"].AsEnumerable().Select(row => row.Field<string>("NAME")).ToList();
+                List<string> names = (ds.Tables["Configuration"] ?? new DataTable()).AsEnumerable().Select(row => row.Field<string>("NAME")).ToList();
                 names.Sort();
                 names.ForEach(item => comboApp.Properties.Items.Add(item));
 
@@ -157,12 +157,14 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
             // while login work blocks this UI thread.
             new Thread(() =>
             {
-                wait = new DevExpress.Utils.WaitDialogForm("请稍候...", "正在登录");
-                Application.Run(wait);
+                var shown = new DevExpress.Utils.WaitDialogForm("请稍候...", "正在登录");
+                shown.HandleCreated += delegate { wait = shown; };
+                Application.Run(shown);
             }).Start();
-            // Gives the wait-dialog thread a second to create and assign wait before the work
-            // starts. The finally block closes the dialog only if wait has been assigned by then.
-            Thread.Sleep(1000);
+            // The work starts once the dialog's handle exists, so the finally block can always
+            // Invoke its Close.
+            while (wait == null)
+                Thread.Sleep(10);
             try
             {
                 // ReadConfig sets LayerType to production first. SetLoginInfo must run after it so
@@ -181,6 +183,8 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
                 {
                     //分区下有多个工程项目，来自UGP+配置及读入
                     SetCatalog();
+                    // SetCatalog closes this form when no catalog can be used; login stops there.
+                    if (IsDisposed) return false;
                 }
 
                 if (string.IsNullOrEmpty(Constants.ProjectEname) || string.IsNullOrEmpty(Constants.TradeEname) ||
@@ -238,7 +242,7 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
             ComboBoxEdit comboBox = comboPartion;
             comboBox.Properties.Items.Clear();
 
-            if (!string.IsNullOrEmpty(comboApp.EditValue.ToString()))
+            if (!string.IsNullOrEmpty(Convert.ToString(comboApp.EditValue)))
             {
                 // ReadXml links nested tables through the generated Configuration_Id and
                 // Partitions_Id columns. First() throws when no row matches.
@@ -310,6 +314,7 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
                 if (string.IsNullOrEmpty(form.Catalog))
                 {
                     this.Close();
+                    return;
                 }
 
                 // form.Catalog is split on '/'. For example, "C1/P1" gives Catalog C1 and
