@@ -29,10 +29,15 @@ namespace ClientUpdate.Tests
             File.WriteAllText(Path.Combine(assemblies, "a.dll"), "a");
             File.WriteAllText(Path.Combine(assemblies, "sub", "b.txt"), "b");
             File.WriteAllText(Path.Combine(assemblies, "app.exe.con"), "c");
+            Directory.CreateDirectory(Path.Combine(assemblies, "blocked"));
+            File.WriteAllText(Path.Combine(assemblies, "blocked", "d.txt"), "d");
             new FileVersion(assemblies).Create();
             string client = Path.Combine(root, "client");
             Directory.CreateDirectory(client);
             File.WriteAllText(Path.Combine(client, "stale.dll"), "old");
+            // A version file whose entries were all deleted, and a file where a download's folder must go.
+            File.WriteAllText(Path.Combine(client, "ClientFileVersion.xml"), "<NewDataSet />");
+            File.WriteAllText(Path.Combine(client, "blocked"), "file");
 
             using (var server = new StaticServer(Path.Combine(root, "srv")))
             {

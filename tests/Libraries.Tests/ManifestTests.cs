@@ -105,6 +105,10 @@ namespace Libraries.Tests
             // Swaps, not shifts: each config file trades places with what stood in its slot.
             Assert.Equal(new[] { "ep\\iplat4c.xml", "Pribeto.SR.iPlat4c.ClientUpdate.exe.con", "Pribeto.SR.iPlat4c.Launch.exe.con", "b.dll", "a.dll" },
                 Names(FileVersionInfo.MoveConfigFileToTop(files)));
+            // With no local version file every server file is listed, config files first.
+            string dir = NewFolder();
+            string server = Manifest(dir, "server.xml", "a.dll", "1", "ep\\iplat4c.xml", "1");
+            Assert.Equal(new[] { "ep\\iplat4c.xml", "a.dll" }, Names(FileVersionInfo.GetDownLoadFiles(Path.Combine(dir, "missing.xml"), server)));
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             FileInfo clientVersionFileInfo = new FileInfo(clientVersionFileName);
             if (clientVersionFileInfo.Exists)
                 clientVersion.ReadXml(clientVersionFileName);
-            else 
+            if (clientVersion.Tables.Count == 0)
             {
                 clientVersion.Tables.Add(CreateTable());
             }
@@ -88,12 +88,14 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             if (thisDataSet != null)
             {
                 // create a writer and open the file
-                FileStream fs = new FileStream(clientVersionFileName, FileMode.Create);
-                System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(fs, System.Text.Encoding.UTF8);
+                using (FileStream fs = new FileStream(clientVersionFileName, FileMode.Create))
+                {
+                    System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(fs, System.Text.Encoding.UTF8);
 
-                // write the dataset data to disk
-                thisDataSet.WriteXml(w);
-                w.Close();
+                    // write the dataset data to disk
+                    thisDataSet.WriteXml(w);
+                    w.Close();
+                }
             }
         }
     }

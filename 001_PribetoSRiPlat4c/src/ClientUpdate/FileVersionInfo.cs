@@ -86,6 +86,9 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
                 return null;
 
             IList<FileVersionInfo> fileVersionInfos = new List<FileVersionInfo>();
+            // A version file whose rows were all deleted is written without its table.
+            if (fileInfosDataset.Tables["FileInfo"] == null)
+                return fileVersionInfos;
             foreach (DataRow dr in fileInfosDataset.Tables["FileInfo"].Rows)
             {
                 FileVersionInfo fileVersionInfo = new FileVersionInfo(dr["Name"].ToString(), dr["LastWriteTime"].ToString());
@@ -190,7 +193,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
 
             /*判断是否存在本地缓存*/
             if (ClientFileVersionInfos == null)
-                return ServerFileVersionInfos;
+                return MoveConfigFileToTop(ServerFileVersionInfos);
 
             foreach (FileVersionInfo serverFileVersionInfo in ServerFileVersionInfos)
             {

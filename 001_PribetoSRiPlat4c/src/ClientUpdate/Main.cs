@@ -76,6 +76,8 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
 
                 foreach (ListViewItem lvItem in lstFiles.CheckedItems)
                 {
+                    // A refresh leaves downloads in progress running; their completions are still counted.
+                    if (lvItem.SubItems[1].Text == "Downloading") continue;
                     try
                     {
                         WebClient myWebClient = new WebClient();
@@ -91,9 +93,11 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
 
                         SetStatus("Downloading", lvItem.Text);
                     }
-                    catch
+                    catch (Exception err)
                     {
                         lvItem.SubItems[1].Text = "Error";
+                        // No completion event follows a download that did not start; count it here.
+                        download_DownloadCompleted(null, new AsyncCompletedEventArgs(err, false, lvItem.Tag));
                     }
                 }
             }
@@ -474,6 +478,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
                     count--;
                 }
             }
+            downLoadsCount = lstFiles.CheckedItems.Count;
             InvokeUpdate();
         }
 
@@ -507,6 +512,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
                     count--;
                 }
             }
+            downLoadsCount = lstFiles.CheckedItems.Count;
             InvokeUpdate();
         }
         #endregion

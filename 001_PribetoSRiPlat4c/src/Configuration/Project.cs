@@ -170,8 +170,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
             {
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                 request.Method = "HEAD";
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                return (response.StatusCode == HttpStatusCode.OK);
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                    return (response.StatusCode == HttpStatusCode.OK);
             }
             catch
             { return false; }
@@ -183,6 +183,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
         /// </summary>
         public void ReGetEffectiveUpdateUrl()
         {
+            if (updateUrlList.Count == 0) return;
             //删除原有的有效更新地址文件
             FileInfo effectiveUpdateUrl = new FileInfo(effectiveUpdateUrlFileName);
             if (effectiveUpdateUrl.Exists)
@@ -250,6 +251,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
         private void CreatEffectiveFileAndGetUrl(FileInfo effectiveUpdateUrl)
         {
             ShowWait();
+            effectiveUpdateUrlText = string.Empty;
 
             foreach (string url in updateUrlList)
             {
@@ -308,7 +310,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
         private void GetProjectXmlNode()
         {
             XmlDocument xmlDoc = new XmlDocument();
-            using (FileStream fs = new FileStream(iplat4cXmlPath, FileMode.Open))
+            using (FileStream fs = new FileStream(iplat4cXmlPath, FileMode.Open, FileAccess.Read))
             {
                 xmlDoc.Load(fs);
                 XmlNode xmlNode = xmlDoc.SelectSingleNode("ProjectConfigFile");
@@ -318,8 +320,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
 
                 foreach (XmlNode item in xmlRoot.ChildNodes)
                 {
-                    XmlAttribute attribute = item.Attributes["Name"];
-                    if (attribute.Value.Trim().ToUpper() == defaultProject.Trim().ToUpper())
+                    XmlAttribute attribute = item.Attributes?["Name"];
+                    if (attribute != null && attribute.Value.Trim().ToUpper() == defaultProject.Trim().ToUpper())
                     {
                         activeConfiguration = item;
                         activeProject = item.SelectSingleNode("Project");
@@ -331,7 +333,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
                             {
                                 foreach (XmlNode itemCulture in culture.ChildNodes)
                                 {
-                                    XmlAttribute attributeCulture = itemCulture.Attributes["Name"];
+                                    XmlAttribute attributeCulture = itemCulture.Attributes?["Name"];
                                     //名称的大小写没有影响
                                     /*激活当前进程语言配置*/
                                     if (attributeCulture != null && attributeCulture.Value.Equals(System.Threading.Thread.CurrentThread.CurrentCulture.Name, StringComparison.OrdinalIgnoreCase))

@@ -74,6 +74,8 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             // result as "no local list".
             if (fileInfosDataset == null) return null;
             IList<FileVersionInfo> files = new List<FileVersionInfo>();
+            // A version file whose rows were all deleted is written without its table.
+            if (fileInfosDataset.Tables["FileInfo"] == null) return files;
             foreach (DataRow row in fileInfosDataset.Tables["FileInfo"].Rows)
             {
                 // Names that are rooted, contain a colon or invalid path characters, or have a
@@ -190,7 +192,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             ServerFileVersionInfos = GetFileInfos(DsServerXmlFile, null);
 
             //本地尚无版本信息文件时，返回服务器上的全部文件
-            if (ClientFileVersionInfos == null) return ServerFileVersionInfos;
+            if (ClientFileVersionInfos == null) return MoveConfigFileToTop(ServerFileVersionInfos);
 
             #region 1.从服务器上添加新添加的文件和上次更新后修改过的文件。
             foreach (FileVersionInfo serverFileVersionInfo in ServerFileVersionInfos)
