@@ -46,6 +46,8 @@ namespace Libraries.Tests
             File.Delete(Remembered);
             var none = Assert.Throws<ApplicationException>(() => new Project(Write(Config("http://127.0.0.1:1/;http://127.0.0.1:2/", "DEMO"))));
             Assert.Equal("IPlat4C.xml文件中未能读取到有效更新地址。", none.Message);
+            File.WriteAllText(Remembered, "http://127.0.0.1:3/");
+            Assert.Throws<ApplicationException>(() => new Project(Write(Config("http://127.0.0.1:1/;http://127.0.0.1:2/", "DEMO"))));
         }
 
         [Fact]
@@ -60,6 +62,8 @@ namespace Libraries.Tests
                 Assert.Equal("http://help/", chinese.HelpUrl);
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
                 Assert.Equal("Demo", new Project(Write(Config("http://u/", "DEMO"))).ProjectFullName);
+                string commented = Config("http://u/", "DEMO").Replace("<Configuration ", "<!-- c --><Configuration ").Replace("<Culture ", "<!-- c --><Culture ");
+                Assert.Equal("Demo", new Project(Write(commented)).ProjectFullName);
             }
             finally
             {

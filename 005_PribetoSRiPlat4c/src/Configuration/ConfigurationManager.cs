@@ -157,9 +157,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
             {
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                 request.Method = "HEAD";
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-
-                return response.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                    return response.StatusCode == HttpStatusCode.OK;
             }
             catch
             {
@@ -172,6 +171,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
         /// </summary>
         public void ReGetEffectiveUpdateUrl()
         {
+            // A single UPDATEURL has no list to search; it stays the UpdateUrl.
+            if (updateUrlList.Count == 0) return;
             var effectiveFile = new FileInfo(effectiveUpdateUrlFileName);
             if (effectiveFile.Exists)
                 effectiveFile.Delete();
@@ -231,7 +232,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
         {
             ShowWait();
             // The first reachable server in list order is written to the file. If none answers,
-            // nothing is written and effectiveUpdateUrlText keeps its previous value.
+            // nothing is written and effectiveUpdateUrlText is left empty.
+            effectiveUpdateUrlText = string.Empty;
             foreach (string url in updateUrlList)
             {
                 if (TestServerIsValid(url))
@@ -273,7 +275,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
             XmlDocument doc = new XmlDocument();
             // No resolver, so external DTDs and entities are not fetched while loading.
             doc.XmlResolver = null;
-            using (FileStream stream = new FileStream(iplat4cXmlPath, FileMode.Open))
+            using (FileStream stream = new FileStream(iplat4cXmlPath, FileMode.Open, FileAccess.Read))
             {
                 doc.Load(stream);
 
@@ -286,8 +288,8 @@ namespace Pribeto.SR.iPlat4c.Configuration
 
                 foreach (XmlNode config in configurationsNode.ChildNodes)
                 {
-                    XmlAttribute nameAttr = config.Attributes["Name"];
-                    if (nameAttr.Value.Trim().ToUpper() == defaultName.Trim().ToUpper())
+                    XmlAttribute nameAttr = config.Attributes?["Name"];
+                    if (nameAttr != null && nameAttr.Value.Trim().ToUpper() == defaultName.Trim().ToUpper())
                     {
                         activeConfiguration = config;
                         activeProject = config.SelectSingleNode("Project");
@@ -298,7 +300,7 @@ namespace Pribeto.SR.iPlat4c.Configuration
                             {
                                 foreach (XmlNode cultures in flags.ChildNodes)
                                 {
-                                    XmlAttribute nameAttribute = cultures.Attributes["Name"];
+                                    XmlAttribute nameAttribute = cultures.Attributes?["Name"];
                                     // Matched against the current thread culture name, e.g.
                                     // "zh-CN"; if several match, the last wins.
                                     if (nameAttribute != null && nameAttribute.Value.Equals(Thread.CurrentThread.CurrentCulture.Name, StringComparison.OrdinalIgnoreCase))

@@ -27,9 +27,8 @@ namespace Pribeto.SR.iPlat4c.UpdateList
                 request.Timeout = 3000;
                 request.Method = "HEAD";
                 request.MaximumAutomaticRedirections = 20;
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-
-                return response.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                    return response.StatusCode == HttpStatusCode.OK;
             }
             catch
             {
