@@ -13,6 +13,8 @@ namespace EI.Tests
         {
             var info = new EIInfo();
             Assert.Equal(LayerType.Customization, info.sys_info.layer);
+            info.sys_info.layer = LayerType.User;
+            Assert.Equal(LayerType.User, info.sys_info.layer);
             info.AddColName("NAME");
             info.AddColName("BIRTH");
             info.SetColVal(1, "NAME", "Zhang");
@@ -43,6 +45,10 @@ namespace EI.Tests
             info.GetBlockVal(values);
             Assert.Equal("Zhang", values.Tables[0].Rows[0]["NAME"]);
             Assert.Equal("1", values.Tables["PEOPLE"].Rows[0]["OK"]);
+
+            info.BlockNow = 1;
+            Assert.Equal(3, info.AddNewBlock());
+            Assert.Equal(3, info.BlockNow);
         }
 
         [Fact]
@@ -93,6 +99,23 @@ namespace EI.Tests
             read.ReadXmlStr(1, xml.Substring(0, second) + "<selected>false" + xml.Substring(second + 14));
             Assert.Equal(1, read.GetRow(1));
             Assert.Equal("b1", read.GetColVal(1, 1, "b"));
+            Assert.Contains("<b>b2</b>", info.WriteXmlVal("DS", "ROWS", "urn:t", 1));
+            Assert.ThrowsAny<Exception>(() => info.WriteXmlFile("DS", "ROWS", "urn:t", 1, Path.Combine(file, "missing", "x.xml")));
+
+            // 250 rows of three columns: over 500 elements, and exactly 1000 values; read into block 2.
+            var big = new EIInfo();
+            string[] names = { "A", "B", "C" };
+            foreach (string name in names)
+                big.AddColName(name);
+            for (int r = 1; r <= 250; r++)
+                foreach (string name in names)
+                    big.SetColVal(r, name, name + r);
+            big.WriteXmlFile("DS", "ROWS", "urn:t", 1, file);
+            read = new EIInfo();
+            read.AddNewBlock();
+            read.ReadXmlStr(2, File.ReadAllText(file));
+            Assert.Equal(250, read.GetRow(2));
+            Assert.Equal("C250", read.GetColVal(2, 250, "c"));
         }
     }
 }

@@ -39,7 +39,13 @@ namespace EI.Tests
         [Fact]
         public void RoundTripKeepsEveryTypeNullsAndPrimaryKey()
         {
-            EIInfo back = EIInfo.Deserialize(Message().Serialize());
+            EIInfo sent = Message();
+            var deletedValues = new object[ColumnTypes.Length];
+            deletedValues[3] = 2;
+            DataRow deleted = sent.Tables[0].Rows.Add(deletedValues);
+            deleted.AcceptChanges();
+            deleted.Delete();
+            EIInfo back = EIInfo.Deserialize(sent.Serialize());
 
             Assert.Equal("hello", back.sys_info.msg);
             DataTable block = back.Tables["ALL"];
@@ -50,6 +56,7 @@ namespace EI.Tests
                 if (c != 3) Assert.Equal(DBNull.Value, block.Rows[1][c]);
             }
             Assert.Equal(1, block.Rows[1]["C3"]);
+            Assert.Equal(2, block.Rows.Count);
             Assert.Equal(new[] { "C3" }, Array.ConvertAll(block.PrimaryKey, col => col.ColumnName));
         }
 

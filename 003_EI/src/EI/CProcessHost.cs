@@ -83,10 +83,8 @@ namespace EI
                 // CopyTo reads until the helper closes its end of the pipe, so the call blocks
                 // until the full reply is sent.
                 pipeClient.CopyTo(ms);
-                // GetBuffer returns the whole internal buffer, which can be longer than the bytes
-                // read, so Deserialize may receive trailing zero bytes; the string overload uses
-                // ToArray instead.
-                byte[] revData = ms.GetBuffer();
+                // ToArray returns only the bytes read, as in the string overload.
+                byte[] revData = ms.ToArray();
 
                 // A reply of zero or one byte is treated as no data, and an empty EIInfo is
                 // returned.

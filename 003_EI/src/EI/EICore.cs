@@ -45,7 +45,10 @@ namespace EI
 			bw.Write(TableCount);
 			for (int t = 0; t < TableCount; t++)
 			{
-				DataTable _dt = ds.Tables[t];
+				// A copy with its changes accepted leaves out rows deleted but not yet accepted,
+				// whose current values cannot be read.
+				DataTable _dt = ds.Tables[t].Copy();
+				_dt.AcceptChanges();
 				bw.Write(encoding.GetByteCount(_dt.TableName));
 				bw.Write(encoding.GetBytes(_dt.TableName));
 

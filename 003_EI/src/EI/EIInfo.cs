@@ -226,7 +226,8 @@ namespace EI
                 if (nics == null || nics.Length < 1)
                 {
                     Logger.Error(" No network interfaces found.");
-                    return;
+                    // The headers below are still added, with an empty FORE_MAC.
+                    nics = new NetworkInterface[0];
                 }
 
                 Logger.Info(String.Format("Number of interfaces: {0}", nics.Length));
@@ -362,8 +363,8 @@ namespace EI
         public int AddNewBlock()
         {
                 this.Tables.Add(new EIBlock());
-                // Moves the current position forward by one and returns the total block count.
-                ++blk_now;
+                // Makes the new last block current and returns the total block count.
+                blk_now = Tables.Count - 1;
                 return blk_count;
         }
         #endregion
@@ -846,11 +847,11 @@ namespace EI
         /// <param name="filename">XML文件名</param>
         public void WriteXmlFile(String DataSetName, String TableName, String strnamespace, int blk, string filename)
         {
+            System.Xml.XmlTextWriter writer = null;
             try
             {
                 string colname, colvalue;
                 string full_name = filename;
-                System.Xml.XmlTextWriter writer = null;
                 writer = new System.Xml.XmlTextWriter(full_name, System.Text.Encoding.UTF8);
                 writer.Formatting = System.Xml.Formatting.Indented;
 
@@ -883,11 +884,15 @@ namespace EI
             }
             catch (Exception)
             {
+                // The file is not written; the caller learns why.
+                if (writer != null)
+                    writer.Close();
+                throw;
             }
         }
         /// <summary>
-        /// Builds the XML as a string from the current block's table. Row and column loops start at
-        /// 1 and mark each element selected=false.
+        /// Builds the XML as a string from block blk's table. Row and column loops run from 1 and
+        /// mark each element selected=false.
         /// </summary>
         public string WriteXmlVal(String DataSetName, String TableName, String strnamespace, int blk)
         {
@@ -898,11 +903,11 @@ namespace EI
             writer.WriteStartDocument();
             writer.WriteStartElement(DataSetName, "");
             writer.WriteAttributeString("xmlns", strnamespace);
-            for (int i = 1; i < Tables[blk_now].Rows.Count; i++)
+            for (int i = 1; i <= Tables[blk - 1].Rows.Count; i++)
             {
                 writer.WriteStartElement(TableName, "");
                 writer.WriteElementString("selected", "false");
-                for (int k = 1; k < Tables[blk_now].Columns.Count; k++)
+                for (int k = 1; k <= Tables[blk - 1].Columns.Count; k++)
                 {
                     colname = GetColName(blk, k).ToLower();
                     colvalue = GetColVal(blk, i, k);
@@ -940,112 +945,120 @@ namespace EI
 
             System.Xml.XmlTextReader rdr = new System.Xml.XmlTextReader(s);
             rdr.XmlResolver = null;
-            // Collects element names and text values in document order into two parallel lists.
-            // Names are capped at 500 entries, while values grow in steps of 500.
-            while (rdr.Read())
+            try
             {
-                switch (rdr.NodeType)
+                // Collects element names and text values in document order into two parallel lists.
+                // Both grow in steps of 500.
+                while (rdr.Read())
                 {
-                    case System.Xml.XmlNodeType.Element:
-                        col_name[icol_name++] = rdr.Name;
-                        break;
-                    case System.Xml.XmlNodeType.Text:
-                        while (icol_value >= marray)
-                        {
-                            string[] s_tmp = col_value;
-                            col_value = new String[marray + 500];
-                            int k;
-                            for (k = 0; k < marray; k++)
-                                col_value[k] = s_tmp[k];
-                            marray += 500;
-                        }
-                        col_value[icol_value++] = rdr.Value;
-                        break;
-                    case System.Xml.XmlNodeType.Comment:
-                        break;
-                    case System.Xml.XmlNodeType.XmlDeclaration:
-                        break;
-                    case System.Xml.XmlNodeType.Document:
-                        break;
-                    case System.Xml.XmlNodeType.DocumentType:
-                        sw.WriteLine("<!DOCTYPE {0} [{1}]", rdr.Name, rdr.Value);
-                        break;
-                    case System.Xml.XmlNodeType.EntityReference:
-                        sw.WriteLine(rdr.Name);
-                        break;
-                    case System.Xml.XmlNodeType.EndElement:
-                        break;
-                    case System.Xml.XmlNodeType.Attribute:
-                        break;
-                    case System.Xml.XmlNodeType.CDATA:
-                        break;
+                    switch (rdr.NodeType)
+                    {
+                        case System.Xml.XmlNodeType.Element:
+                            if (icol_name >= col_name.Length)
+                                Array.Resize(ref col_name, col_name.Length + 500);
+                            col_name[icol_name++] = rdr.Name;
+                            break;
+                        case System.Xml.XmlNodeType.Text:
+                            while (icol_value >= marray)
+                            {
+                                string[] s_tmp = col_value;
+                                col_value = new String[marray + 500];
+                                int k;
+                                for (k = 0; k < marray; k++)
+                                    col_value[k] = s_tmp[k];
+                                marray += 500;
+                            }
+                            col_value[icol_value++] = rdr.Value;
+                            break;
+                        case System.Xml.XmlNodeType.Comment:
+                            break;
+                        case System.Xml.XmlNodeType.XmlDeclaration:
+                            break;
+                        case System.Xml.XmlNodeType.Document:
+                            break;
+                        case System.Xml.XmlNodeType.DocumentType:
+                            sw.WriteLine("<!DOCTYPE {0} [{1}]", rdr.Name, rdr.Value);
+                            break;
+                        case System.Xml.XmlNodeType.EntityReference:
+                            sw.WriteLine(rdr.Name);
+                            break;
+                        case System.Xml.XmlNodeType.EndElement:
+                            break;
+                        case System.Xml.XmlNodeType.Attribute:
+                            break;
+                        case System.Xml.XmlNodeType.CDATA:
+                            break;
 
-                    case System.Xml.XmlNodeType.Entity:
+                        case System.Xml.XmlNodeType.Entity:
+                            break;
+                        case System.Xml.XmlNodeType.ProcessingInstruction:
+                            break;
+                    }
+                }
+
+
+                String before_tag;
+                // col_name[0] is the root and col_name[1] is the first row element. Scanning until
+                // that row name repeats gives the per-row element count. Root, row, selected, a, b,
+                // row stops at index 5.
+                before_tag = col_name[1];
+                int j;
+                for (j = 2; j < icol_name; j++)
+                {
+                    if (col_name[j] == before_tag)
+                    {
                         break;
-                    case System.Xml.XmlNodeType.ProcessingInstruction:
-                        break;
+                    }
+                }
+                icol_name = j;
+
+                for (j = 2; j < icol_name; j++)
+                {
+                    col_name[j - 2] = col_name[j];
+                }
+                // Drops the root and row names, so the list is now selected, a, b, and icol_name is 3,
+                // the number of values per row.
+                icol_name = icol_name - 2;
+
+                sw.WriteLine("the complete array of col_name");
+                for (j = 0; j < icol_name; j++)
+                    sw.WriteLine(col_name[j]);
+                sw.WriteLine("*****************************");
+                // Index 0 is the selected flag, so data columns start at index 1. The names go to
+                // block blk, where the values land.
+                for (j = 1; j < icol_name; j++)
+                    SetColName(blk, j, col_name[j]);
+
+                sw.WriteLine("the complete array of COL_VALUE");
+                for (j = 0; j < icol_value; j++)
+                    sw.WriteLine(col_value[j]);
+                sw.WriteLine("*****************************");
+                int iblk_now = 1;
+                // Values are consumed in groups of icol_name. The first value in each group is the
+                // selected flag, and selected rows land in consecutive rows starting at 1.
+                for (j = 1; j <= icol_value / icol_name; j++)
+                {
+                    if (col_value[(j - 1) * icol_name] == "true")
+                    {
+                        for (int ii = 1; ii < icol_name; ii++)
+                            SetColVal(blk, iblk_now, col_name[ii], col_value[(j - 1) * icol_name + ii]);
+                        iblk_now++;
+                    }
+                }
+                for (j = 1; j <= icol_value / icol_name; j++)
+                {
+                    if (col_value[(j - 1) * icol_name] == "true")
+                    {
+                        for (int ii = 1; ii < icol_name; ii++)
+                            sw.WriteLine(col_value[(j - 1) * icol_name + ii]);
+                    }
                 }
             }
-
-
-            String before_tag;
-            // col_name[0] is the root and col_name[1] is the first row element. Scanning until
-            // that row name repeats gives the per-row element count. Root, row, selected, a, b,
-            // row stops at index 5.
-            before_tag = col_name[1];
-            int j;
-            for (j = 2; j < icol_name; j++)
+            finally
             {
-                if (col_name[j] == before_tag)
-                {
-                    break;
-                }
+                rdr.Close();
+                sw.Close();
             }
-            icol_name = j;
-
-            for (j = 2; j < icol_name; j++)
-            {
-                col_name[j - 2] = col_name[j];
-            }
-            // Drops the root and row names, so the list is now selected, a, b, and icol_name is 3,
-            // the number of values per row.
-            icol_name = icol_name - 2;
-
-            sw.WriteLine("the complete array of col_name");
-            for (j = 0; j < icol_name; j++)
-                sw.WriteLine(col_name[j]);
-            sw.WriteLine("*****************************");
-            // Index 0 is the selected flag, so data columns start at index 1. The names always go
-            // to block 1, whatever blk is.
-            for (j = 1; j < icol_name; j++)
-                SetColName(1, j, col_name[j]);
-
-            sw.WriteLine("the complete array of COL_VALUE");
-            for (j = 0; j < icol_value; j++)
-                sw.WriteLine(col_value[j]);
-            sw.WriteLine("*****************************");
-            int iblk_now = 1;
-            // Values are consumed in groups of icol_name. The first value in each group is the
-            // selected flag, and selected rows land in consecutive rows starting at 1.
-            for (j = 1; j <= icol_value / icol_name; j++)
-            {
-                if (col_value[(j - 1) * icol_name] == "true")
-                {
-                    for (int ii = 1; ii < icol_name; ii++)
-                        SetColVal(blk, iblk_now, col_name[ii], col_value[(j - 1) * icol_name + ii]);
-                    iblk_now++;
-                }
-            }
-            for (j = 1; j <= icol_value / icol_name; j++)
-            {
-                if (col_value[(j - 1) * icol_name] == "true")
-                {
-                    for (int ii = 1; ii <= icol_name; ii++)
-                        sw.WriteLine(col_value[(j - 1) * icol_name + ii]);
-                }
-            }
-            rdr.Close();
-            sw.Close();
         }
         #endregion
         #region Block克隆
@@ -1545,9 +1558,8 @@ namespace EI
             public LayerType layer
             {
                 get { if (_eiinfo != null) { return (LayerType)Convert.ToInt32(_eiinfo.ExtendedProperties["LAYER"]); } else return LayerType.LAYER_DEFAULT; }
-                // Stored as the enum's name via Convert.ToString, while the getter parses the
-                // stored text as an integer.
-                set { if (_eiinfo != null) { _eiinfo.ExtendedProperties["LAYER"] = Convert.ToString((LayerType)value); } }
+                // Stored as the enum's number, which the getter parses.
+                set { if (_eiinfo != null) { _eiinfo.ExtendedProperties["LAYER"] = Convert.ToString((int)value); } }
             }
             #endregion
 

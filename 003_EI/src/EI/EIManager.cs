@@ -181,13 +181,13 @@ namespace EI
                         {
                             istm.Seek(dsStartPos, SeekOrigin.Begin);
                             // The XML ends where the pair list starts, so reading it does not
-                            // consume the pairs; a read failure is only printed, leaving an empty
-                            // dataset that makes later partition lookups throw.
+                            // consume the pairs; a read failure is printed and stops the worker.
                             _eiDataSet.ReadXml(istm, System.Data.XmlReadMode.IgnoreSchema);
                         }
                         catch (Exception ex)
                         {
                             System.Console.WriteLine(ex.Message);
+                            throw;
                         }
 
                         // The cursor starts at the first pair, so the first GetPartServer call
@@ -225,7 +225,7 @@ namespace EI
                         TALSADEX.ProjectConfigFile.PartitionRow[] partRows = EC.ProjectConfig.Instance.CurrentPartitions.GetPartitionRows();
                         if (partRows.Length > 0)
                         {
-                            WriteLog(string.Format("_epPartition is null. Chose the first PartName PartName", EC.ProjectConfig.Instance.Partitions[0].Default));
+                            WriteLog(string.Format("_epPartition is null. Chose the first PartName [{0}]", partRows[0].PartName));
                             _epPartition = partRows[0].PartName;
                         }
                         else
@@ -286,9 +286,10 @@ namespace EI
                 _connectedPartServer[_epPartition] = curEPServer;
 
                 // Partition and server tables come from the server's "epespartinfo" service. A
-                // failed call returns an EIInfo with flag -1 instead of throwing, and the merges
-                // below then receive whatever tables that result holds.
+                // failed call returns an EIInfo with flag -1, which stops initialization here.
                 EIInfo outBlock = CallServiceDirectly(middleWareType, curEPServer, "epespartinfo", new EIInfo());
+                if (outBlock.sys_info.flag < 0)
+                    throw new ApplicationException(string.Format("epespartinfo failed on {0}: {1}", curEPServer, outBlock.sys_info.msg));
                 _eiDataSet.TEPPARTITION.Merge(outBlock.Tables["TEPPARTITION"]);
                 _eiDataSet.TEPSERVER.Merge(outBlock.Tables["TEPSERVER"]);
 
@@ -467,10 +468,8 @@ namespace EI
                 {
                     throw new ApplicationException(string.Format("unknown middleware type {0} for part {1}", partRow.MIDDLEWARE, part_name));
                 }
-                // The local pick is cached first but is overwritten if the catch-up read finds a
-                // pair published for the same name.
-                _connectedPartServer[part_name] = curEPServer;
-
+                // The local pick is cached only once it is published below; a pair published
+                // meanwhile for the same name wins.
                 try
                 {
                     _mutexShm.WaitOne();
@@ -499,6 +498,7 @@ namespace EI
                             // New pairs go at the current end of the list; the end offset at 8 is
                             // updated only after both strings are written, so a reader never sees
                             // half a pair.
+                            _connectedPartServer[part_name] = curEPServer;
                             BinaryWriter bw = new BinaryWriter(istm);
                             bw.Write(part_name);
                             bw.Write(curEPServer);
@@ -575,12 +575,15 @@ namespace EI
                     processStartInfo.CreateNoWindow = false;
                     processStartInfo.UseShellExecute = false;
 
-                    // Waits with no timeout until the worker calls back InformWorkStarted over the
-                    // Host pipe. It runs while _objectMutex is held, so a worker that never
-                    // reports blocks every other lookup in this process.
+                    // Waits until the worker calls back InformWorkStarted over the Host pipe. It
+                    // runs while _objectMutex is held, so it gives up when the worker exits first
+                    // or has not reported within a minute.
                     _workStartSignal.Reset();
                     workerProcess.process = Process.Start(processStartInfo);
-                    _workStartSignal.WaitOne();
+                    int waitedSeconds = 0;
+                    while (!_workStartSignal.WaitOne(1000))
+                        if (workerProcess.process.HasExited || ++waitedSeconds >= 60)
+                            throw new ApplicationException(string.Format("EIWorker {0} did not report its start", workerProcess.guid));
 
                     string address = string.Format("net.pipe://localhost/{0}/Proxy", workerProcess.guid);
                     
@@ -663,16 +666,25 @@ namespace EI
             else
             {
                 WorkerProcess workerProcess = GetWorkerProcess(part_name);
+                System.ServiceModel.IClientChannel channel = null;
                 try
                 {
                     IWorker proxy = workerProcess.factory.CreateChannel();
 
-                    System.ServiceModel.IClientChannel channel = proxy as System.ServiceModel.IClientChannel;
+                    channel = proxy as System.ServiceModel.IClientChannel;
                     // One-hour timeout per call through a worker.
                     channel.OperationTimeout = new TimeSpan(1, 0, 0);                    
                     byte[] result = proxy.CallService(part_name, svc_name, b);
+                    channel.Close();
 
                     return result;
+                }
+                catch
+                {
+                    // A failed call's channel and its reliable session are released at once.
+                    if (channel != null)
+                        channel.Abort();
+                    throw;
                 }
                 finally
                 {
@@ -804,14 +816,22 @@ namespace EI
             else
             {
                 WorkerProcess workerProcess = GetWorkerProcess(part_name);
+                System.ServiceModel.IClientChannel channel = null;
                 try
                 {
                     IWorker proxy = workerProcess.factory.CreateChannel();
 
-                    System.ServiceModel.IClientChannel channel = proxy as System.ServiceModel.IClientChannel;
+                    channel = proxy as System.ServiceModel.IClientChannel;
                     channel.OperationTimeout = new TimeSpan(1, 0, 0);
                     int result = proxy.CallServiceAsync(part_name, svc_name, b);
+                    channel.Close();
                     return result;
+                }
+                catch
+                {
+                    if (channel != null)
+                        channel.Abort();
+                    throw;
                 }
                 finally
                 {

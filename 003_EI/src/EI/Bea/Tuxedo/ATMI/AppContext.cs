@@ -148,9 +148,9 @@ namespace EI.Bea.Tuxedo.ATMI
 				long size;
 				string type, subtype;
 
-				// Bit 0x1 of the call flags means the reply type cannot change, so only the size
-				// is refreshed.
-				if ( (flags & 0x1) != 0 ) 
+				// TPNOCHANGE (0x100) in the call flags means the reply type cannot change, so only
+				// the size is refreshed.
+				if ( (flags & 0x100) != 0 ) 
 				{
 					if (!Utils.GetTypedBufferInfo(buff, out size, out type, out subtype, Utils.GTBI_USE_SIZE))
 						throw TPException.NewTPException();
@@ -192,7 +192,7 @@ namespace EI.Bea.Tuxedo.ATMI
 			// context state is undefined. It is treated as NULL context
 			// when tpinit has not yet been called, or as the single
 			// context when tpinit has been called.
-			if (TuxedoATMInterop.gettperrno() == 12
+			if (TuxedoATMInterop.gettperrno() == 9
 				&& TuxedoATMInterop.tperrordetail(0) == 12)
 			{
 				if (the_only_context_ == null)
