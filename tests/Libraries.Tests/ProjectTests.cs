@@ -48,6 +48,9 @@ namespace Libraries.Tests
             Assert.Equal("IPlat4C.xml文件中未能读取到有效更新地址。", none.Message);
             File.WriteAllText(Remembered, "http://127.0.0.1:3/");
             Assert.Throws<ApplicationException>(() => new Project(Write(Config("http://127.0.0.1:1/;http://127.0.0.1:2/", "DEMO"))));
+            var single = new Project(Write(Config("http://u/", "DEMO")));
+            single.ReGetEffectiveUpdateUrl();
+            Assert.Equal("http://u/", single.UpdateUrl);
         }
 
         [Fact]
