@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress WinForms controls (not served by any registry here): plain WinForms
-// controls with only the types and members the IDK (part 006) calls.
+// controls with only the types and members the IDK (iPlat4C.EnvDTE) calls.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the IDK's Oracle database: MariaDB from Debian's packages in Oracle mode
 # (sql_mode=ORACLE) on 127.0.0.1:3306, database and user "idk" (as in the IDK's App.config), with the
-# dictionary view the IDK reads (dictionary.sql), the IDK's metadata store (006's sql/metadata.sql) and a
+# dictionary view the IDK reads (dictionary.sql), the IDK's metadata store (iPlat4C.EnvDTE/sql/metadata.sql) and a
 # sample of designed tables to apply (sample.sql).
 # Run from the project's root: stubs/mariadb/start.sh
 set -euo pipefail
@@ -20,7 +20,7 @@ if ! mariadb-admin --socket="$SOCK" -uroot ping > /dev/null 2>&1; then
   for _ in $(seq 60); do mariadb-admin --socket="$SOCK" -uroot ping > /dev/null 2>&1 && break; sleep 1; done
   client -e "CREATE DATABASE idk; CREATE USER 'idk'@'127.0.0.1' IDENTIFIED BY 'idk'; GRANT ALL ON idk.* TO 'idk'@'127.0.0.1';"
   client idk < "$ROOT/stubs/mariadb/dictionary.sql"
-  client idk < "$ROOT/006_iPlat4CEnvDTE/sql/metadata.sql"
+  client idk < "$ROOT/iPlat4C.EnvDTE/sql/metadata.sql"
   client idk < "$ROOT/stubs/mariadb/sample.sql"
 fi
 echo "IDK database up on 127.0.0.1:3306"
