@@ -77,10 +77,10 @@ namespace EI.Bea.Tuxedo.ATMI
         {
             // Capacities are TMTYPELEN+1 and TMSTYPELEN+1 so the native side has room for the name
             // plus its terminator.
-            StringBuilder type = new StringBuilder(9);
-            StringBuilder subType = new StringBuilder(0x11);
-            type.Length = 8;
-            subType.Length = 0x10;
+            StringBuilder type = new StringBuilder(TMTYPELEN + 1);
+            StringBuilder subType = new StringBuilder(TMSTYPELEN + 1);
+            type.Length = TMTYPELEN;
+            subType.Length = TMSTYPELEN;
             // A negative result signals failure; otherwise it is the data length.
             long dataLen = TuxedoATMInterop.tptypes(buff, type, subType);
             if (dataLen < 0L)

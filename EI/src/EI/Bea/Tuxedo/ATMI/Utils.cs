@@ -32,8 +32,8 @@ namespace EI.Bea.Tuxedo.ATMI
 			if ( (flags & GTBI_USE_TYPE) != 0 )
 			{
 				// Capacity is one more than Length to leave room for the native terminating zero.
-				strbuf_type = new StringBuilder(9);
-				strbuf_type.Length = 8;
+				strbuf_type = new StringBuilder(TypedBuffer.TMTYPELEN + 1);
+				strbuf_type.Length = TypedBuffer.TMTYPELEN;
 			}
 			else
 			{
@@ -43,8 +43,8 @@ namespace EI.Bea.Tuxedo.ATMI
 			StringBuilder strbuf_stype;
 			if ( (flags & GTBI_USE_SUBTYPE) != 0 )
 			{
-				strbuf_stype = new StringBuilder(17);
-				strbuf_stype.Length = 16;
+				strbuf_stype = new StringBuilder(TypedBuffer.TMSTYPELEN + 1);
+				strbuf_stype.Length = TypedBuffer.TMSTYPELEN;
 			}
 			else
 			{
