@@ -83,11 +83,9 @@ namespace EI
     {
         private static string GetErrorMsg(int return_code)
         {
-            string _return_msg = string.Empty ;
             // Error codes come back negative, and the absolute value is passed for the message
             // lookup.
-            _return_msg = Marshal.PtrToStringAnsi(ImtopInterop.px_geterrstr(System.Math.Abs (return_code)));
-            return _return_msg;
+            return Marshal.PtrToStringAnsi(ImtopInterop.px_geterrstr(System.Math.Abs (return_code)));
         }
 
         /// <summary>
@@ -113,7 +111,7 @@ namespace EI
             // indexing throws ArgumentOutOfRangeException outside the try.
             do
             {
-                int index = random.Next(serverAddrsTemp.Count); ;
+                int index = random.Next(serverAddrsTemp.Count);
                 try
                 {
                     wsnaddr = serverAddrsTemp[index];

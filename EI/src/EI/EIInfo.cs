@@ -59,14 +59,12 @@ namespace EI
         public override int GetHashCode()
         {
             int j = 0;
-            int i;
             // Serializes the whole object on every call, so the hash changes whenever any cell or
             // header changes.
             foreach(byte b in this.Serialize())
             {
-                char a = (char)b;
                 j <<= 1;
-                j += a;
+                j += b;
             }
             return j;
         }
@@ -851,8 +849,7 @@ namespace EI
             try
             {
                 string colname, colvalue;
-                string full_name = filename;
-                writer = new System.Xml.XmlTextWriter(full_name, System.Text.Encoding.UTF8);
+                writer = new System.Xml.XmlTextWriter(filename, System.Text.Encoding.UTF8);
                 writer.Formatting = System.Xml.Formatting.Indented;
 
                 // Renames block blk to TableName before writing. The rename persists after the

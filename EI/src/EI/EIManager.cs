@@ -404,8 +404,7 @@ namespace EI
 
                 if (_connectedPartServer.ContainsKey(part_name))
                 {
-                    string wsnAddr = (string)_connectedPartServer[part_name];                    
-                    return wsnAddr;
+                    return (string)_connectedPartServer[part_name];
                 }                
                 try
                 {
@@ -429,8 +428,7 @@ namespace EI
                             _shPartServerReadPosition = (int)istm.Position;
                             if (_connectedPartServer.ContainsKey(part_name))
                             {
-                                string wsnAddr = (string)_connectedPartServer[part_name];
-                                return wsnAddr;
+                                return (string)_connectedPartServer[part_name];
                             }
                         }
                     }

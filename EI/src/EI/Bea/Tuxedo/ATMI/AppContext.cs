@@ -72,8 +72,8 @@ namespace EI.Bea.Tuxedo.ATMI
 				TypedBuffer tb = TypedBuffer.FromRawBuffer(data, TypedBuffer.BufferPolicy.AttachFixed);
 				if (cur_unsolmsghdl_ != null)
 				{
-					tb.Datalen = (long)len;
-					cur_unsolmsghdl_(this, tb, (long)flags);
+					tb.Datalen = len;
+					cur_unsolmsghdl_(this, tb, flags);
 				}
 			}
 			catch (Exception)
@@ -216,7 +216,7 @@ namespace EI.Bea.Tuxedo.ATMI
 			odata_ptr = odata.Buffer;
 			LONG odata_len = new LONG(0);
 			// odata_ptr is passed by ref because the reply can come back in a different buffer.
-			int retval = TuxedoATMInterop.tpcall(svc, idata.Buffer, (LONG)idata.Datalen, ref odata_ptr, ref odata_len, (LONG)flags);
+			int retval = TuxedoATMInterop.tpcall(svc, idata.Buffer, idata.Datalen, ref odata_ptr, ref odata_len, flags);
 
 			GC.KeepAlive(idata);
 
@@ -228,7 +228,7 @@ namespace EI.Bea.Tuxedo.ATMI
 				if (tpexception.TPErrno == 11
 					&& !odata.Buffer.Equals(odata_ptr))
 				{
-					WrapRawBuffer(ref odata, odata_ptr, (long)odata_len, flags);
+					WrapRawBuffer(ref odata, odata_ptr, odata_len, flags);
 					odata.PostReceive();
 				}
 
@@ -239,7 +239,7 @@ namespace EI.Bea.Tuxedo.ATMI
 				throw tpexception;
 			}
 
-			WrapRawBuffer(ref odata, odata_ptr, (long)odata_len, flags);
+			WrapRawBuffer(ref odata, odata_ptr, odata_len, flags);
 			odata.PostReceive();
 		}
 
@@ -248,7 +248,7 @@ namespace EI.Bea.Tuxedo.ATMI
 			SwitchContext();
 
 			tb.PreSend();
-			int retval = TuxedoATMInterop.tpacall(svc, tb.Buffer, (LONG)tb.Datalen, (LONG)flags);
+			int retval = TuxedoATMInterop.tpacall(svc, tb.Buffer, tb.Datalen, flags);
 
 			GC.KeepAlive(tb);
 

@@ -30,7 +30,7 @@ namespace EI.Bea.Tuxedo.ATMI
         /// </summary>
         public static long Read(IntPtr ptr, int offset)
         {
-            return (long) Marshal.ReadInt32(ptr, offset);
+            return Marshal.ReadInt32(ptr, offset);
         }
 
         public static void Write(IntPtr ptr, int offset, int value)
@@ -89,7 +89,7 @@ namespace EI.Bea.Tuxedo.ATMI
 
         public static implicit operator long(LONG value)
         {
-            return (long) value.value_;
+            return value.value_;
         }
 
         public int ToInt32()
@@ -99,7 +99,7 @@ namespace EI.Bea.Tuxedo.ATMI
 
         public long ToInt64()
         {
-            return (long) this.value_;
+            return this.value_;
         }
 
         public override string ToString()

@@ -20,7 +20,7 @@ namespace EI.Bea.Tuxedo.ATMI
         /// </summary>
         protected TypedBuffer(string type, string subtype, long size)
         {
-            this.buffer_ = TuxedoATMInterop.tpalloc(type, subtype, (LONG) size);
+            this.buffer_ = TuxedoATMInterop.tpalloc(type, subtype, size);
             if (this.buffer_ == IntPtr.Zero)
             {
                 throw TPException.NewTPException();
@@ -121,7 +121,7 @@ namespace EI.Bea.Tuxedo.ATMI
                 throw TPException.NewTPException(0x67);
             }
             // tprealloc may move the buffer; on failure the old pointer and size are kept.
-            IntPtr ptr = TuxedoATMInterop.tprealloc(this.buffer_, (LONG) newsize);
+            IntPtr ptr = TuxedoATMInterop.tprealloc(this.buffer_, newsize);
             if (ptr == IntPtr.Zero)
             {
                 throw TPException.NewTPException();

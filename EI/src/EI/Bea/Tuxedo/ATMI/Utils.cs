@@ -53,7 +53,7 @@ namespace EI.Bea.Tuxedo.ATMI
 
 			// A negative return means the buffer is not a valid typed buffer; the outputs are then
 			// cleared.
-			long tmptsize = (long)TuxedoATMInterop.tptypes(buffer, strbuf_type, strbuf_stype);
+			long tmptsize = TuxedoATMInterop.tptypes(buffer, strbuf_type, strbuf_stype);
 
 			if (tmptsize < 0)
 			{
