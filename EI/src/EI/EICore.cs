@@ -224,7 +224,7 @@ namespace EI
 							{
 								if (_dt.Rows[r][c] == DBNull.Value || _dt.Rows[r][c] == null)
 								{
-									bw.Write((int)0);
+									bw.Write(0);
 								}
 								else
 								{
@@ -361,9 +361,9 @@ namespace EI
                                     bw.Write((byte)0);
                                     bw.Write((byte)0);
                                     bw.Write((byte)0);
-									bw.Write((int)0);
-									bw.Write((int)0);
-									bw.Write((int)0);
+									bw.Write(0);
+									bw.Write(0);
+									bw.Write(0);
 								}
 								else
 								{
@@ -410,7 +410,7 @@ namespace EI
                                 else
                                 {
                                     TimeSpan _ts = (TimeSpan)_dt.Rows[r][c];
-                                    bw.Write((Int64)_ts.Ticks);
+                                    bw.Write(_ts.Ticks);
                                 }
                             }
                             break;
@@ -424,7 +424,7 @@ namespace EI
                                 else
                                 {
                                     byte[] _b = (byte[])_dt.Rows[r][c];
-                                    bw.Write((Int32)_b.Length);
+                                    bw.Write(_b.Length);
                                     bw.Write(_b);
                                 }
                             }
@@ -734,18 +734,18 @@ namespace EI
 							{
 								// If the first byte is nonzero the cell is left unset and the
 								// later null flag supplies DBNull. The second byte is skipped.
-								byte _sign = (byte)br.ReadByte();
+								byte _null = br.ReadByte();
                                 br.ReadByte();
-                                byte _sign2 = (byte)br.ReadByte();
-                                byte _scale = (byte)br.ReadByte();
-								int _a = (int)br.ReadInt32();
-								int _b = (int)br.ReadInt32();
-								int _c = (int)br.ReadInt32();
-								if (_sign == 0)
+                                byte _sign = br.ReadByte();
+                                byte _scale = br.ReadByte();
+								int _lo = br.ReadInt32();
+								int _mid = br.ReadInt32();
+								int _hi = br.ReadInt32();
+								if (_null == 0)
 								{
 									// Passing a scale above 28 makes the decimal constructor throw
 									// ArgumentOutOfRangeException.
-									decimal _value = new decimal(_a, _b, _c, (_sign2 == 1), _scale);
+									decimal _value = new decimal(_lo, _mid, _hi, (_sign == 1), _scale);
 									_dt.Rows[r][c] = _value;
 								}
 							}
@@ -753,7 +753,7 @@ namespace EI
 						case 14:
 							for (int r = 0; r < _RowCount; r++)
 							{
-								UInt64 _l = (UInt64)br.ReadUInt64();
+								UInt64 _l = br.ReadUInt64();
 								// Ticks outside DateTime's range make the constructor throw
 								// ArgumentOutOfRangeException.
 								DateTime _d = new DateTime((long)_l);
@@ -763,7 +763,7 @@ namespace EI
 						case 15:
 							for (int r = 0; r < _RowCount; r++)
 							{
-								Int64 _l = (Int64)br.ReadInt64();
+								Int64 _l = br.ReadInt64();
 								TimeSpan _d = new TimeSpan(_l);
 								_dt.Rows[r][c] = _d;
 							}
@@ -789,7 +789,7 @@ namespace EI
 					// written for null cells.
 					for (int r = 0; r < _RowCount; r++)
 					{
-						byte isnull = (byte)br.ReadByte();
+						byte isnull = br.ReadByte();
 						if (isnull != 0)
                             _dt.Rows[r][c] = DBNull.Value;
 					}
