@@ -47,9 +47,9 @@ namespace Pribeto.SR.iPlat4c.Shell.Core
                 table.Rows.Add(dr);
 
             }
-            foreach (DirectoryInfo subFi in info.GetDirectories())
+            foreach (DirectoryInfo subDirectory in info.GetDirectories())
             {
-                GetFileVersion(subFi);
+                GetFileVersion(subDirectory);
             }
         }
 

@@ -50,10 +50,10 @@ namespace iPlat4C.EnvDTE
                 {
                     // The item format is "partition -- catalog/project（description）". The OK
                     // handler parses it back into "catalog/project".
-                    string obj = string.Format("{0} -- {1}/{2}（{3}）", UtilityService.Partition, row["TTA_CATALOG"].ToString(), row["TTA_PROJECT"].ToString(), row["DESCRIPTION"].ToString());
-                    listboxCatalog.Items.Add(obj);
-                    string cc = row["TTA_CATALOG"].ToString() + "/" + row["TTA_PROJECT"].ToString();
-                    if (cc == this.Catalog) strCurCatalog = obj;
+                    string item = string.Format("{0} -- {1}/{2}（{3}）", UtilityService.Partition, row["TTA_CATALOG"].ToString(), row["TTA_PROJECT"].ToString(), row["DESCRIPTION"].ToString());
+                    listboxCatalog.Items.Add(item);
+                    string catalog = row["TTA_CATALOG"].ToString() + "/" + row["TTA_PROJECT"].ToString();
+                    if (catalog == this.Catalog) strCurCatalog = item;
                 }
                 // The first item is preselected. It is then replaced by the item that matches the
                 // current Catalog, if one exists.
@@ -71,12 +71,12 @@ namespace iPlat4C.EnvDTE
         /// <param name="e"></param>
         private void btnOK_Click(object sender, EventArgs e)
         {
-            string str = listboxCatalog.SelectedItem.ToString();
+            string item = listboxCatalog.SelectedItem.ToString();
             // Adding 4 skips " -- ". For the parse to work, the partition must not contain " -- "
             // and catalog/project must not contain the full-width "（". For example, "P -- C/R（D）"
             // yields "C/R".
-            string str1 = str.Substring(str.IndexOf(" -- ") + 4);
-            this.Catalog = str1.Substring(0, str1.IndexOf("（"));
+            string catalogWithDescription = item.Substring(item.IndexOf(" -- ") + 4);
+            this.Catalog = catalogWithDescription.Substring(0, catalogWithDescription.IndexOf("（"));
             this.DialogResult = DialogResult.OK;
             this.Close();
         }

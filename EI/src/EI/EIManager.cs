@@ -421,9 +421,9 @@ namespace EI
                             istm.Seek(_shPartServerReadPosition, SeekOrigin.Begin);
                             while (istm.Position < endReadPosition)
                             {
-                                string s1 = br.ReadString();
-                                string s2 = br.ReadString();
-                                _connectedPartServer[s1] = s2;
+                                string partName = br.ReadString();
+                                string server = br.ReadString();
+                                _connectedPartServer[partName] = server;
                             }
                             _shPartServerReadPosition = (int)istm.Position;
                             if (_connectedPartServer.ContainsKey(part_name))
@@ -481,9 +481,9 @@ namespace EI
                         {
                             while (istm.Position < endReadPosition)
                             {
-                                string s1 = br.ReadString();
-                                string s2 = br.ReadString();
-                                _connectedPartServer[s1] = s2;
+                                string partName = br.ReadString();
+                                string server = br.ReadString();
+                                _connectedPartServer[partName] = server;
                             }
                             _shPartServerReadPosition = (int)istm.Position;
                         }

@@ -116,9 +116,9 @@ namespace Pribeto.SR.iPlat4c.Configuration
                     {
                         ep.CreateSubdirectory("UserConfig");
                     }
-                    DirectoryInfo ds = ep.GetDirectories("UserConfig")[0];
+                    DirectoryInfo userConfig = ep.GetDirectories("UserConfig")[0];
 
-                    return Path.Combine(ds.FullName, "UpdateUrl.eff");
+                    return Path.Combine(userConfig.FullName, "UpdateUrl.eff");
                 }
             }
             catch (Exception e)

@@ -294,18 +294,18 @@ namespace Pribeto.SR.iPlat4c.Configuration
                         activeConfiguration = config;
                         activeProject = config.SelectSingleNode("Project");
                         activeCulture = null;
-                        foreach (XmlNode flags in config.ChildNodes)
+                        foreach (XmlNode section in config.ChildNodes)
                         {
-                            if (flags.ChildNodes != null)
+                            if (section.ChildNodes != null)
                             {
-                                foreach (XmlNode cultures in flags.ChildNodes)
+                                foreach (XmlNode culture in section.ChildNodes)
                                 {
-                                    XmlAttribute nameAttribute = cultures.Attributes?["Name"];
+                                    XmlAttribute nameAttribute = culture.Attributes?["Name"];
                                     // Matched against the current thread culture name, e.g.
                                     // "zh-CN"; if several match, the last wins.
                                     if (nameAttribute != null && nameAttribute.Value.Equals(Thread.CurrentThread.CurrentCulture.Name, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        activeCulture = cultures;
+                                        activeCulture = culture;
                                     }
                                 }
                             }
