@@ -181,7 +181,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             IList<FileVersionInfo> fileVersionInfos = new List<FileVersionInfo>();
 
             DataSet fileInfoDsClient = new DataSet();
-            fileInfoDsClient = ReadClientXmlFile(clientFilePath, fileInfoDsClient); ;
+            fileInfoDsClient = ReadClientXmlFile(clientFilePath, fileInfoDsClient);
 
             DataSet fileInfoDsService = new DataSet();
             using (XmlReader reader = XmlReader.Create(serverFileUrl, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }))

@@ -258,8 +258,7 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
             String localFileVersion = saveToLocation + "ClientFileVersion.xml";
             String remoteVersion = websiteAddress + "Assemblies/FileVersion.xml";
 
-            IList<FileVersionInfo> downLoadFiles = null;
-            downLoadFiles = FileVersionInfo.GetDownLoadFiles(localFileVersion, remoteVersion, Args.Folders, Args.ExcludeFolders);
+            IList<FileVersionInfo> downLoadFiles = FileVersionInfo.GetDownLoadFiles(localFileVersion, remoteVersion, Args.Folders, Args.ExcludeFolders);
 
             if (downLoadFiles.Count == 0) return;
             foreach (var file in downLoadFiles)
@@ -313,12 +312,11 @@ namespace Pribeto.SR.iPlat4c.ClientUpdate
 
             // try to delete files that are not in the server directory
             string httpRequest = websiteAddress + "Assemblies/FileVersion.xml";
-            IList<FileVersionInfo> hotFixFiles = null;
             DataSet dsOut = new DataSet();
             dsOut.ReadXml(httpRequest);
             
             Hashtable serverFilesHashtable = new Hashtable();
-            hotFixFiles = FileVersionInfo.GetFileInfos(dsOut, serverFilesHashtable);
+            FileVersionInfo.GetFileInfos(dsOut, serverFilesHashtable);
 
             DirectoryInfo directory = new DirectoryInfo(saveToLocation);
             FileInfo[] localFiles = directory.GetFiles("*.*", SearchOption.AllDirectories);

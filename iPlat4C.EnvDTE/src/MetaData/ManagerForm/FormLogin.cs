@@ -97,7 +97,6 @@ namespace iPlat4C.EnvDTE.MetaData.ManagerForm
                 // 2, keeps this rule.
                 Constants.TableSpaceNameRule = TableSpaceRule.TableSpaceNameRule_Level3_Parsing;
                 int ruleValue;
-                ruleValue = -1;
                 if (int.TryParse(tablespaceRuleKey, out ruleValue))
                     switch (ruleValue)
                     {
